@@ -219,7 +219,8 @@ namespace VC_820_Test_WPF
         }
 
         /// <summary>
-        /// Weights digits 1 to 4 as thousands down to ones, then applies sign and decimal factor.
+        /// Weights digits 1 to 4 as thousands down to ones, a blank or unmatched digit as 0, then
+        /// applies sign and decimal factor.
         /// Digits 0,4,5,0 with the buffer[3] point give 450 * 0.001 = 0.45.
         /// </summary>
         public double Measurement
@@ -228,10 +229,10 @@ namespace VC_820_Test_WPF
             {
                 int[] Nummern = { 0, 0, 0, 0 };
 
-                Nummern[0] = GetNumber(1) * 1000;
-                Nummern[1] = GetNumber(2) * 100;
-                Nummern[2] = GetNumber(3) * 10;
-                Nummern[3] = GetNumber(4);
+                Nummern[0] = Math.Max(GetNumber(1), 0) * 1000;
+                Nummern[1] = Math.Max(GetNumber(2), 0) * 100;
+                Nummern[2] = Math.Max(GetNumber(3), 0) * 10;
+                Nummern[3] = Math.Max(GetNumber(4), 0);
 
                 _measurement = Nummern[0] + Nummern[1] + Nummern[2] + Nummern[3];
 

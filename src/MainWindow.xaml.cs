@@ -12,8 +12,8 @@ namespace VC_820_Test_WPF
     public partial class MainWindow : Window
     {
         /// <summary>
-        /// Maps a digit's text to its image path. " " holds the blank image, and there is no key
-        /// for -1.
+        /// Maps a digit's text to its image path. " " and "-1", which GetNumber gives for an
+        /// unmatched pattern such as a blank digit, hold the blank image.
         /// </summary>
         private static Hashtable ht = new Hashtable();
 
@@ -49,6 +49,7 @@ namespace VC_820_Test_WPF
             minus[0] = new CSegment(imageMinus);
 
             ht.Add(" ", @"/Ressources/Ziffer V.jpg");
+            ht.Add("-1", @"/Ressources/Ziffer V.jpg");
             ht.Add("0", @"/Ressources/Ziffer 0.jpg");
             ht.Add("1", @"/Ressources/Ziffer 1.jpg");
             ht.Add("2", @"/Ressources/Ziffer 2.jpg");
@@ -291,9 +292,8 @@ namespace VC_820_Test_WPF
 
                 try
                 {
-                    // An unmatched digit gives -1. ht has no "-1" key, so the lookup yields null,
-                    // ToString throws, and the catch leaves that digit and the ones after it on
-                    // their previous images.
+                    // An unmatched digit gives -1, which ht maps to the blank image, so every
+                    // digit is redrawn from this frame.
                     digits[0].imageSource(ht[vc820.GetNumber((short)1).ToString()]!.ToString());
                     digits[1].imageSource(ht[vc820.GetNumber((short)2).ToString()]!.ToString());
                     digits[2].imageSource(ht[vc820.GetNumber((short)3).ToString()]!.ToString());

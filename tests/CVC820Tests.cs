@@ -51,6 +51,10 @@ namespace VC_820_Test_WPF.Tests
             Assert.True(vc820.Hold);
             Assert.Equal("mV", vc820.Prefix + vc820.Unit);
             Assert.False(vc820.OverLoad);
+
+            // " 2.34": the blank first digit weighs nothing.
+            vc820 = Decode(Frame((3, 0x05), (4, 0x0B), (5, 0x08 | 0x01), (6, 0x0F), (7, 0x02), (8, 0x07)));
+            Assert.Equal(2.34, vc820.Measurement, 10);
         }
 
         [Theory]
