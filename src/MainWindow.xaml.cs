@@ -101,6 +101,8 @@ namespace VC_820_Test_WPF
             port.Parity = Parity.None;
             port.DataBits = 8;
             port.StopBits = StopBits.One;
+            // Start's sync read gives up after this many milliseconds when no byte arrives.
+            port.ReadTimeout = 2000;
             try
             {
                 port.Open();
@@ -144,8 +146,10 @@ namespace VC_820_Test_WPF
                 byte Referenz = 0xE8;
                 int nDummy = 0;
 
-                // Discards bytes until one equals Referenz and consumes that byte too. Timer_Tick
-                // then takes 14-byte frames counting from the next byte.
+                // Drops what arrived before Start, then discards bytes until one equals Referenz
+                // and consumes that byte too. Timer_Tick then takes 14-byte frames counting from
+                // the next byte. A silent meter ends the wait with a TimeoutException.
+                port.DiscardInBuffer();
                 while (cDummy[0] != Referenz)
                 {
                     port.Read(cDummy, 0, 1);
@@ -160,8 +164,9 @@ namespace VC_820_Test_WPF
                 buttonStop.IsEnabled = true;
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
