@@ -113,8 +113,9 @@ namespace VC_820_Test_WPF
                 buttonStart.IsEnabled = true;
                 buttonStop.IsEnabled = false;
            }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
