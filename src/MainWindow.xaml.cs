@@ -211,7 +211,15 @@ namespace VC_820_Test_WPF
             // for a later tick.
             if (port.BytesToRead >= 14)
             {
-                port.Read(buffer, 0, 14);
+                // Each byte's high nibble is its place in the frame. After a short read or a lost
+                // byte, skip the bytes on hand up to a frame's last byte (0x0E) and show nothing.
+                if (port.Read(buffer, 0, 14) < 14 || (buffer[13] >> 4) != 0x0E)
+                {
+                    while (port.BytesToRead > 0 && (port.ReadByte() >> 4) != 0x0E)
+                    {
+                    }
+                    return;
+                }
 
                 textBoxDaten.Text = (BitConverter.ToString(buffer));
 
