@@ -308,10 +308,10 @@ namespace VC_820_Test_WPF
                 {
                     // An unmatched digit gives -1, which ht maps to the blank image, so every
                     // digit is redrawn from this frame.
-                    digits[0].imageSource(ht[vc820.GetNumber((short)1).ToString()]!.ToString());
-                    digits[1].imageSource(ht[vc820.GetNumber((short)2).ToString()]!.ToString());
-                    digits[2].imageSource(ht[vc820.GetNumber((short)3).ToString()]!.ToString());
-                    digits[3].imageSource(ht[vc820.GetNumber((short)4).ToString()]!.ToString());
+                    digits[0].imageSource(ht[vc820.GetNumber(1).ToString()]!.ToString());
+                    digits[1].imageSource(ht[vc820.GetNumber(2).ToString()]!.ToString());
+                    digits[2].imageSource(ht[vc820.GetNumber(3).ToString()]!.ToString());
+                    digits[3].imageSource(ht[vc820.GetNumber(4).ToString()]!.ToString());
                 }
                 catch (Exception)
                 {
