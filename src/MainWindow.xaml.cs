@@ -145,7 +145,6 @@ namespace VC_820_Test_WPF
 
                 byte[] cDummy = { 0x00, 0x00 };
                 byte Referenz = 0xE8;
-                int nDummy = 0;
 
                 // Drops what arrived before Start, then discards bytes until one equals Referenz
                 // and consumes that byte too. Timer_Tick then takes 14-byte frames counting from
